@@ -17,7 +17,7 @@ namespace UnityEngine
             foreach (var stack in running.ToArray())
                 while (stack.Count > 0 && !(stack.Peek().Current switch
                 {
-                    WaitForSeconds wait => Environment.TickCount64 < wait.end,
+                    WaitForSeconds wait => DateTime.UtcNow < wait.end,
                     AsyncOperation operation => !operation.isDone,
                     _ => false
                 }))
@@ -44,9 +44,9 @@ namespace UnityEngine
 
     public class WaitForSeconds
     {
-        internal readonly long end;
+        internal readonly DateTime end;
 
-        public WaitForSeconds(float seconds) => end = Environment.TickCount64 + (long)(seconds * 1000);
+        public WaitForSeconds(float seconds) => end = DateTime.UtcNow.AddSeconds(seconds);
     }
 
     public class AsyncOperation
