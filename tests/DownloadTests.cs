@@ -8,23 +8,27 @@ using Xunit;
 
 public class DownloadTests
 {
-    static DownloadTests() => new GameObject().AddComponent<CoroutineRunner>();
+    static DownloadTests()
+    {
+        ThreadPool.SetMinThreads(8, 8); // the frame loop below blocks a pool thread
+        new GameObject().AddComponent<CoroutineRunner>();
+    }
 
     private int calls;
 
-    // Serves the statuses in turn on 127.0.0.1, each with its number as the body, and runs frames until the callback.
+    // Answers with the statuses in turn, the body being the number, and runs frames until the callback.
     private DownloadHandle Download(bool retry, params int[] statuses)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        Task.Run(async () =>
+        Task.Run(() =>
         {
             foreach (var status in statuses)
             {
-                using var client = await listener.AcceptTcpClientAsync();
+                using var client = listener.AcceptTcpClient();
                 var reader = new StreamReader(client.GetStream());
-                while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
-                await client.GetStream().WriteAsync(Encoding.ASCII.GetBytes(
+                while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                client.GetStream().Write(Encoding.ASCII.GetBytes(
                     $"HTTP/1.1 {status} X\r\nContent-Length: 3\r\nConnection: close\r\n\r\n{status}"));
             }
             listener.Stop();
