@@ -36,7 +36,6 @@ namespace CoroutineHelper
 
             while (true)
             {
-                // Aborts any earlier send before the same request goes out again.
                 request.Abort();
                 request.disposeHandlerOnDispose = true;
                 yield return request.SendWebRequest();
@@ -55,6 +54,8 @@ namespace CoroutineHelper
                             Debug.LogWarning($"Attempt {attemptCounter} failed to download ({uri}), cool-down: {retryCoolDown}, ({request.downloadHandler.text})");
 
                             yield return new WaitForSeconds(retryCoolDown);
+                            request.Dispose();
+                            handle.request = request = UnityWebRequest.Get(uri);
                             continue;
                         case DownloadRetryOption.NO_RETRY:
                             break;

@@ -13,7 +13,7 @@ namespace CoroutineHelper
         private void Awake()
         {
             // A second runner throws rather than replacing the first.
-            if (Instance is not null)
+            if (Instance)
                 throw new InvalidOperationException("CoroutineRunner is already instanced");
 
             Instance = this;

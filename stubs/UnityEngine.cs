@@ -1,5 +1,4 @@
-// A plain stand-in for the Unity engine, which is not rebuilt here: only what src/, the tests and example.cs call.
-// MonoBehaviour.Update() runs one frame; UnityWebRequest downloads through HttpClient.
+// A plain stand-in for the Unity engine: only what src/, the tests and example.cs call. Update() runs one frame.
 using System.Collections;
 using System.Reflection;
 
@@ -7,10 +6,15 @@ namespace UnityEngine
 {
     public class MonoBehaviour
     {
-        // A yielded IEnumerator runs on top of its parent's stack.
         private static readonly List<Stack<IEnumerator>> running = new();
 
+        private bool destroyed;
+
         public void StartCoroutine(IEnumerator routine) => running.Add(new Stack<IEnumerator>(new[] { routine }));
+
+        public static void Destroy(MonoBehaviour behaviour) => behaviour.destroyed = true;
+
+        public static implicit operator bool(MonoBehaviour behaviour) => behaviour?.destroyed == false;
 
         public static void Update()
         {
@@ -18,7 +22,7 @@ namespace UnityEngine
                 while (stack.Count > 0 && !(stack.Peek().Current switch
                 {
                     WaitForSeconds wait => DateTime.UtcNow < wait.end,
-                    AsyncOperation operation => !operation.isDone,
+                    AsyncOperation operation => !operation.task.IsCompleted,
                     _ => false
                 }))
                 {
@@ -52,8 +56,6 @@ namespace UnityEngine
     public class AsyncOperation
     {
         internal Task task;
-
-        public bool isDone => task.IsCompleted;
     }
 
     public static class Debug
@@ -85,6 +87,7 @@ namespace UnityEngine.Networking
 
         public AsyncOperation SendWebRequest()
         {
+            if (cancel != null) throw new InvalidOperationException("A request is sent only once");
             result = Result.InProgress;
             downloadHandler.text = null;
             cancel = new CancellationTokenSource();

@@ -16,7 +16,7 @@ public class DownloadTests
 
     private int calls;
 
-    // Answers with the statuses in turn, the body being the number, and runs frames until the callback.
+    // Serves the statuses in turn and runs frames until the callback.
     private DownloadHandle Download(bool retry, params int[] statuses)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -65,6 +65,10 @@ public class DownloadTests
     }
 
     [Fact]
-    public void ASecondRunnerThrows() =>
+    public void ASecondRunnerThrows()
+    {
         Assert.Throws<InvalidOperationException>(() => new GameObject().AddComponent<CoroutineRunner>());
+        CoroutineRunner.Destroy(CoroutineRunner.Instance);
+        new GameObject().AddComponent<CoroutineRunner>();
+    }
 }
